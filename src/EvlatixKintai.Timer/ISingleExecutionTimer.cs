@@ -12,4 +12,8 @@ namespace System.Timers
         void Start(double? dueTime = null);
         void Stop();
     }
+
+    public interface ISingleExecutionTimer:ITimer
+    {
+    }
 }

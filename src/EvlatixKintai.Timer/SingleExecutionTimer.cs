@@ -81,7 +81,7 @@ namespace System.Timers
                 }
                 finally
                 {
-                    if (Enabled)
+                    if (Enabled && AutoReset)
                     {
                         var dueTime = Interval - _stopwatch.Elapsed.TotalMilliseconds;
                         if (dueTime < 0d)
