@@ -44,7 +44,10 @@ namespace System.Timers
                 _interval;
             set
             {
-                _innerTimer.Change(dueTime: TimeSpan.FromMilliseconds(value), period: TimeSpan.FromMilliseconds(value));
+                if (_enable)
+                {
+                    _innerTimer.Change(dueTime: TimeSpan.FromMilliseconds(value), period: TimeSpan.FromMilliseconds(value));
+                }
                 _interval = value;
             }
         }

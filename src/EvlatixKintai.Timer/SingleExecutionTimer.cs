@@ -77,6 +77,10 @@ namespace System.Timers
                         return;
                     }
                     _innerTimer.Stop();
+                    if (!AutoReset)
+                    {
+                        _enable = false;
+                    }
                     Elapsed?.Invoke(this, e);
                 }
                 finally

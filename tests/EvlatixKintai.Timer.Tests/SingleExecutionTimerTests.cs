@@ -86,6 +86,7 @@ namespace EvlatixKintai.Timer.Tests
             Assert.True(await ran.WaitAsync(Wait));
             await Task.Delay(800);
             Assert.Equal(1, runs);
+            Assert.False(timer.Enabled);
             timer.Start();
             Assert.True(await ran.WaitAsync(Wait));
             await Task.Delay(800);
