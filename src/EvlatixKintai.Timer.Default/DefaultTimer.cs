@@ -11,7 +11,7 @@ namespace System.Timers
         public DefaultTimer(double interval)
         {
             _interval = interval;
-            _innerTimer = new System.Threading.Timer(new System.Threading.TimerCallback(TimerCallback));
+            _innerTimer = new System.Threading.Timer(TimerCallback);
         }
 
         bool _enable = false;
